@@ -111,6 +111,7 @@ public override void start()
 public override void OnGUI()
 {
 	handleConsole();
+	handleMainOptions();
 }
 
 public override void Update()
@@ -128,6 +129,7 @@ public override void Update()
 		// While away, polls every 0.1 seconds so returning to activity is reported almost at once,
 		// while the active check runs only every 1800 seconds.
 		isActive();
+		if (bIsActive) activeHeartbeatNext = Time.time + activeHeartbeatLength;
 		inactiveHeartbeatNext = Time.time + inactiveHeartbeatLength;	
 	}
 
@@ -259,9 +261,8 @@ public override void handleConsole()
 		if (GUI.Button( new Rect( Screen.width - consoleScrollButtonW - (consoleScrollButtonP * 2) , consoleY + consoleScrollButtonP + consoleExtraPosition, consoleScrollButtonW, consoleScrollButtonH ), "^" )) consoleScrollBack++; 
 		// The down arrow sits just above the input strip at the bottom of the box.
 		if (GUI.Button( new Rect( Screen.width - consoleScrollButtonW - (consoleScrollButtonP * 2) , consoleY + consoleH - ( CLIHeight + ( CLIPadding * 2 ) ) - ( consoleScrollButtonH + ( consoleScrollButtonP * 2 ) ), consoleScrollButtonW, consoleScrollButtonH ), "V" )) consoleScrollBack--; 
-		// RoundToInt drops small wheel deltas (below 0.5) entirely, so only larger wheel steps
-		// move the view.
-		if (Input.GetAxis("Mouse ScrollWheel") != 0) consoleScrollBack = consoleScrollBack + Mathf.RoundToInt(Input.GetAxis("Mouse ScrollWheel"));
+		// The wheel gives 0.1 a notch: one line a notch, in the wheel's direction.
+		if (Input.GetAxis("Mouse ScrollWheel") != 0) consoleScrollBack = consoleScrollBack + Mathf.RoundToInt(Input.GetAxis("Mouse ScrollWheel") * 10);
 		// Caps scrolling so the oldest message can sit at the top but no further; with fewer
 		// messages than rows this goes negative and the next line pulls it back to 0.
 		if (consoleScrollBack > (consoleMessages.length - consoleRowCount)) consoleScrollBack = (int)(consoleMessages.length - consoleRowCount);
@@ -324,11 +325,11 @@ public override void handleConsole()
 									switch(Arg1s)
 									{
 										case "lasthiscore":
-											((dynamic)_user_marble).buyLastHiScore( ((dynamic)_user_marble).getHiScore() * 25 );
+											StartCoroutine( ((dynamic)_user_marble).buyLastHiScore( ((dynamic)_user_marble).getHiScore() * 25 ) );
 											break;
 										case "skin":
-											object _skin = slashcommandargs[2];
-											((dynamic)_user_marble).buySkin( _skin );
+											string _skin = slashcommandargs[2];
+											StartCoroutine( ((dynamic)_user_marble).buySkin( _skin ) );
 											break;
 									}
 								} 
@@ -392,7 +393,7 @@ public override void handleConsole()
 									// A missing amount or player name throws on indexing, and the
 									// catch drops the whole command without a message.
 									int Arg2i = UnityBuiltins.parseInt(slashcommandargs[2]);
-									object Arg3s = slashcommandargs[3];
+									string Arg3s = slashcommandargs[3];
 									switch(Arg1s)
 									{
 										case "gold":
@@ -450,7 +451,7 @@ public override void handleConsole()
 								if (_user_marble != null)
 								{
 									((dynamic)_user_marble).bLeaderboardDataLoaded = false;
-									((dynamic)_user_marble).queryLeaderboard();
+									StartCoroutine( ((dynamic)_user_marble).queryLeaderboard() );
 								}
 								break;
 							case "listitems":
@@ -459,10 +460,10 @@ public override void handleConsole()
 								addConsoleMessage( "lasthiscore - Brings you back to your last Hi Score - " + (((dynamic)_user_marble).getHiScore() * 25) + "g" );
 								break;
 							case "listmyskins":
-								if (_user_marble != null) ((dynamic)_user_marble).listMySkins();
+								if (_user_marble != null) StartCoroutine( ((dynamic)_user_marble).listMySkins() );
 								break;
 							case "listskins":
-								if (_user_marble != null) ((dynamic)_user_marble).listSkins();
+								if (_user_marble != null) StartCoroutine( ((dynamic)_user_marble).listSkins() );
 								break;
 							case "logout":
 								addConsoleMessage("Logging out..");
@@ -528,9 +529,7 @@ public override void handleConsole()
 								{
 									// pass
 								}
-								// Called even when no skin name was given, so previewMarbleSkin
-								// may get null.
-								if (_user_marble != null) ((dynamic)_user_marble).previewMarbleSkin( Arg1s );
+								if (_user_marble != null && null != Arg1s) StartCoroutine( ((dynamic)_user_marble).previewMarbleSkin( Arg1s ) );
 								break;
 							case "restart":
 								((dynamic)_user_marble).handlePlayerDeath( false );
@@ -539,7 +538,7 @@ public override void handleConsole()
 								// The default name is the local time, down to the second; two
 								// shots within one second share a name and the second replaces the
 								// first.
-								string ssShotName = System.DateTime.Now.ToString("yyyy.MM.dd.hh.mm.ss");
+								string ssShotName = System.DateTime.Now.ToString("yyyy.MM.dd.HH.mm.ss");
 								Arg1s = null;
 								try 
 								{
@@ -585,7 +584,7 @@ public override void handleConsole()
 								{
 									Arg1s = slashcommandargs[1];
 									if (null != Arg1s)
-										((dynamic)_user_marble).setMarbleSkin( Arg1s, true );
+										StartCoroutine( ((dynamic)_user_marble).setMarbleSkin( Arg1s, true ) );
 								} 
 								catch (Exception)
 								{

@@ -83,7 +83,7 @@ public class UserMarble : Base
 	string sLeaderboardScore9 = string.Empty;
 	string sLeaderboardName10 = string.Empty;
 	string sLeaderboardScore10 = string.Empty;
-	bool bLeaderboardDataLoaded = false;
+	public bool bLeaderboardDataLoaded = false;
 	
 	Rigidbody cachedRigidbody;
 	Transform cachedTransform;
