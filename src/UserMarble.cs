@@ -145,8 +145,8 @@ public class UserMarble : Base
 	AudioClip soundPickup;
 	
 	string marbleSkin = string.Empty;
-	Dictionary<string, string[]> marbleSkinsData;
-	Dictionary<string, string[]> marbleMySkinsData;
+	Dictionary<string, string[]> marbleSkinsData = new Dictionary<string, string[]>();
+	Dictionary<string, string[]> marbleMySkinsData = new Dictionary<string, string[]>();
 	string marbleDefaultSkin = "green";
 	float fSkinPreviewLength = 3f;
 	bool bIsPreviewingSkin = false;
@@ -463,8 +463,9 @@ public class UserMarble : Base
 				
 				if(limboGold != 0)
 				{
+					int limboAmount = limboGold;
 					StartCoroutine(depositGold(limboGold));
-					limboGold = 0;
+					limboGold -= limboAmount;
 				}	
 			}
 		}
@@ -1166,7 +1167,8 @@ public class UserMarble : Base
 		
 						sLeaderboardPayload = arrResponseStatus2[9];
 		
-						string[] arrLeaderboard = sLeaderboardPayload.Split("|"[0]);
+						// the server sends fewer than ten rows when fewer have played: the padding fills the rest with empty rows
+						string[] arrLeaderboard = (sLeaderboardPayload + ";|;|;|;|;|;|;|;|;|;").Split("|"[0]);
 						
 						string[] arrResult1 = arrLeaderboard[0].Split(";"[0]);
 						sLeaderboardName1 = arrResult1[0];
@@ -1696,6 +1698,12 @@ public class UserMarble : Base
 	        	}
 				
 				bIsUpdatingHiScore = false;
+				
+				if(gameScore > gameHiScore)
+				{
+					gameHiScore = gameScore;
+					StartCoroutine(updateHiScore());
+				}
 	        }
 		}
 	}
@@ -1802,6 +1810,10 @@ public class UserMarble : Base
 						limboGold += amount;
 					}
 	        	}
+				else
+				{
+					limboGold += amount;
+				}
 				
 				bIsDepositingGold = false;
 			}
@@ -1948,6 +1960,7 @@ public class UserMarble : Base
 		if(!_config.bMuteAudio)
 		{
 			audioSource.clip = soundLand;
+			audioSource.Play();
 		}
 
 		currentJump = 0;

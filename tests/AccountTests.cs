@@ -149,6 +149,11 @@ public class AccountTests : GameTest
 		Assert.Contains("Renderer Marble (0, 0, 0) skin_red", screens[1]);
 		Assert.Contains("skin_green", screens[2]);
 		Assert.True(Marble(screens[2]).z > 0.5f);
+
+		// Logged out, no owned skins were loaded: the end of the preview says so.
+		output = Play(Command("/previewskin red"), "wait 3", "screen");
+		Assert.DoesNotContain("Exception", output);
+		Assert.Contains(": You must buy skins before using them (/buy skin green).", output);
 	}
 
 	[Fact]
@@ -194,6 +199,10 @@ public class AccountTests : GameTest
 	[Fact]
 	public void LeaderboardShowsTheTenBestRefreshesAndClosesWithX()
 	{
+		string few = LastScreen(Play(Login, Command("/leaderboard"), "screen"));
+		Assert.Contains(" #1 - alice", few);
+		Assert.DoesNotContain("Loading", few);
+
 		for (int i = 1; i <= 11; i++) Register("player_name=p" + i + "&password=pw", 0, i);
 
 		string[] screens = Screens(Play(marble => Post("update_hi_score", "player_name=p1&password=pw&hi_score=99"), Login, Command("/leaderboard"), "screen", "press p", "wait 1", "screen", "wait 5", "screen", "click 489 186", "wait 0.02", "screen", "hold w 1", "screen"));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 /// <summary>
@@ -105,5 +106,26 @@ public class MarbleTests : GameTest
 		Assert.Contains("Gold: 2", screens[0]);
 		Assert.Contains("Gold: 4", screens[1]);
 		Assert.Equal("4", Post("query_gold", Alice));
+
+		// Pickups every frame keep a deposit on its way when the 5-second retry comes: the retried gold waits for the next.
+		bool scored = false;
+		Play(marble =>
+		{
+			if (!scored) marble.incrementGameScore();
+			scored = true;
+			marble.incrementPickupCount();
+		}, new[] { Login }.Concat(Enumerable.Repeat("press p", 300)).Append("wait 11").ToArray());
+		Assert.Equal("604", Post("query_gold", Alice));
+
+		// Gold whose deposit finds the server away is deposited again.
+		string server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		Play(marble =>
+		{
+			marble.incrementGameScore();
+			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1");
+			marble.incrementPickupCount();
+			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+		}, Login, "press p", "wait 6");
+		Assert.Equal("606", Post("query_gold", Alice));
 	}
 }

@@ -88,11 +88,7 @@ namespace GameServer
 		private string Answer(string endpoint, NameValueCollection form)
 		{
 			if (endpoint == "query_marble_skins") return Reply(1, "", string.Join("|", skinsSold.Select(skin => skin.Key + ";" + skin.Value)));
-			if (endpoint == "query_leaderboard")
-			{
-				IEnumerable<string> best = accounts.OrderByDescending(account => account.Value.hiScore).Take(10).Select(account => account.Key + ";" + account.Value.hiScore);
-				return Reply(1, "", string.Join("|", best.Concat(Enumerable.Repeat(";", 10 - best.Count()))));
-			}
+			if (endpoint == "query_leaderboard") return Reply(1, "", string.Join("|", accounts.OrderByDescending(account => account.Value.hiScore).Take(10).Select(account => account.Key + ";" + account.Value.hiScore)));
 
 			string name = form["player_name"] ?? "";
 			string password = form["password"] ?? "";
