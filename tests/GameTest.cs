@@ -23,7 +23,7 @@ public abstract class GameTest : IDisposable
 	protected const string Alice = "player_name=alice&password=secret";
 	private static HttpClient client = new HttpClient();
 	private Server server;
-	private string url;
+	protected string url;
 
 	protected GameTest()
 	{

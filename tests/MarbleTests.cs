@@ -118,13 +118,12 @@ public class MarbleTests : GameTest
 		Assert.Equal("604", Post("query_gold", Alice));
 
 		// Gold whose deposit finds the server away is deposited again.
-		string server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 		Play(marble =>
 		{
 			marble.incrementGameScore();
 			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1");
 			marble.incrementPickupCount();
-			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
 		}, Login, "press p", "wait 6");
 		Assert.Equal("606", Post("query_gold", Alice));
 	}
